@@ -185,7 +185,7 @@ public class GuessingGame : MonoBehaviour {
         // Grants one guess per full GUESS_MINUTES elapsed and advances LastGuessTime by the same
         // step so leftover minutes carry over. Example: 45 minutes with 0 guesses gives 2 and
         // keeps the 5-minute remainder.
-        while (elapsedMinutes > GUESS_MINUTES && AvailableGuesses < GUESS_COUNT) {
+        while (elapsedMinutes >= GUESS_MINUTES && AvailableGuesses < GUESS_COUNT) {
             AvailableGuesses++;
             LastGuessTime = LastGuessTime.AddMinutes(GUESS_MINUTES);
             elapsedMinutes -= GUESS_MINUTES;
@@ -205,10 +205,11 @@ public class GuessingGame : MonoBehaviour {
 
     private void ChargeGuess() {
         // Refills are applied first so time already earned is counted before one guess is taken.
-        AvailableGuesses = GetAvailableGuessCount() - 1;
-        // If a refill was already running it keeps its countdown; otherwise the remaining 1200
-        // seconds restart the period from now.
-        LastGuessTime = DateTime.UtcNow.AddSeconds(GetSecondsToNextGuess() - GUESS_MINUTES * 60);
+        int available = GetAvailableGuessCount();
+        AvailableGuesses = available - 1;
+        // If a refill was already running it keeps its countdown; charging from a full count
+        // starts the period from now.
+        LastGuessTime = (available >= GUESS_COUNT) ? DateTime.UtcNow : DateTime.UtcNow.AddSeconds(GetSecondsToNextGuess() - GUESS_MINUTES * 60);
     }
 
     public void OnGuessDiscovered(float hue, float guessHue) {

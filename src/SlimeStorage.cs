@@ -217,7 +217,8 @@ public class LightData {
 				// If there is no angle, just focus it on the slime.
 				l.transform.LookAt(Vector3.zero);
 
-				if (lightLocalRotation.ToQuaternion() == Quaternion.identity) {
+				if (l.transform.localRotation == Quaternion.identity) {
+					// Only a light that LookAt left unturned (it already faced the slime) gets this angle.
 					// Originally, we had 0,0,-15 for the outside light, but since it's inconsistent
 					// (the direction light has no z-angle)
 					l.transform.localEulerAngles = new Vector3(10f,-8f,0f);
