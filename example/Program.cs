@@ -90,10 +90,9 @@ public class Scene {
 	static GameObject UI(string name, GameObject parent) => Child(name, parent, typeof(RectTransform));
 
 	static GameObject Button(string name, GameObject parent, UnityEngine.Events.UnityAction action) {
-		GameObject obj = UI(name, parent);
-		if (action != null) obj.AddComponent<Button>().onClick.AddListener(action);
-		else obj.AddComponent<Button>();
-		return obj;
+		Button button = UI(name, parent).AddComponent<Button>();
+		if (action != null) button.onClick.AddListener(action);
+		return button.gameObject;
 	}
 
 	AudioSource Sound(string clip) {

@@ -11,10 +11,7 @@ namespace UnityEngine {
 		public virtual string name { get; set; }
 		public static T Instantiate<T>(T original) where T : Object => (T)original.Clone(null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)original.Clone(parent);
-		public static void Destroy(Object obj) {
-			if (obj is GameObject go) go.Remove();
-			else if (obj is Component c) c.gameObject.components.Remove(c);
-		}
+		public static void Destroy(GameObject obj) => obj.Remove();
 		internal Object Copy() => (Object)MemberwiseClone();
 		protected virtual Object Clone(Transform parent) {
 			var copy = Copy();
@@ -110,10 +107,7 @@ namespace UnityEngine {
 
 		public Vector3 localEulerAngles { set { localRotation = Quaternion.Euler(value); } }
 		public Quaternion rotation => parent == null ? localRotation : parent.rotation * localRotation;
-		public Vector3 position {
-			get => TransformPoint(Vector3.zero);
-			set { localPosition = parent == null ? value : parent.InverseTransformPoint(value); }
-		}
+		public Vector3 position => TransformPoint(Vector3.zero);
 
 		public Vector3 TransformPoint(Vector3 p) {
 			var local = localRotation * Vector3.Scale(localScale, p) + localPosition;

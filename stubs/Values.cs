@@ -28,7 +28,6 @@ namespace UnityEngine {
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
@@ -105,8 +104,7 @@ namespace UnityEngine {
 	}
 
 	public static class Random {
-		static System.Random rnd = new System.Random();
-		public static void InitState(int seed) { rnd = new System.Random(seed); }
+		static readonly System.Random rnd = new System.Random();
 		public static int Range(int min, int max) => rnd.Next(min, max);
 		// Both ends included, as in Unity.
 		public static float Range(float min, float max) => min + rnd.Next(int.MaxValue) / (float)(int.MaxValue - 1) * (max - min);
