@@ -81,7 +81,7 @@ public class Scene {
 		Engine.RunFrame();
 	}
 
-	static GameObject Child(string name, GameObject parent, params Type[] components) {
+	public static GameObject Child(string name, GameObject parent, params Type[] components) {
 		var obj = new GameObject(name, components);
 		obj.transform.SetParent(parent.transform);
 		return obj;

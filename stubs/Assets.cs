@@ -50,7 +50,8 @@ namespace UnityEngine {
 
 	public static class Resources {
 		public static T Load<T>(string path) where T : Object {
-			string file = Directory.EnumerateFiles(Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path)), Path.GetFileName(path) + ".*").FirstOrDefault();
+			string dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path));
+			string file = Directory.Exists(dir) ? Directory.EnumerateFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
 			if (file == null) return null;
 			byte[] data = File.ReadAllBytes(file);
 			Object asset = Path.GetExtension(file) switch {

@@ -87,11 +87,7 @@ public class StorageTests {
 	[Fact]
 	public void AListButtonShowsItsLabelAndStates() {
 		Engine.Reset();
-		GameObject Child(GameObject parent, string name) {
-			var obj = new GameObject(name);
-			obj.transform.SetParent(parent.transform);
-			return obj;
-		}
+		GameObject Child(GameObject parent, string name) => Scene.Child(name, parent);
 		var button = new GameObject("ListButton");
 		button.AddComponent<RawImage>();
 		GameObject locked = Child(button, "LockedPanel"), available = Child(button, "AvailablePanel"), isNew = Child(button, "NewPanel");
