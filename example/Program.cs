@@ -52,7 +52,8 @@ public class Scene {
 		}
 		GameObject options = UI("GuessColorOptions", Canvas);
 		string[] colors = { "Red", "Orange", "Yellow", "Green", "Cyan", "Blue", "Purple", "Pink" };
-		for (int i = 0; i < colors.Length; i++) UI(colors[i], options).AddComponent<Image>().color = Color.HSVToRGB(i / (float)colors.Length, 0.8f, 1f);
+		float[] hues = { 0, 0.08f, 0.16f, 0.33f, 0.5f, 0.63f, 0.77f, 0.9f };
+		for (int i = 0; i < colors.Length; i++) UI(colors[i], options).AddComponent<Image>().color = Color.HSVToRGB(hues[i], 0.8f, 1f);
 		GameObject monsterPanel = UI("MonsterPanel", Canvas);
 		new GameObject("MonsterEye").AddComponent<Renderer>();
 		new GameObject("MonsterMouth").AddComponent<Animator>();
