@@ -115,9 +115,14 @@ public class Scene {
 		Frames(1);
 	}
 
+	static LeanFinger Down(float x, float y) {
+		var down = new LeanFinger { ScreenPosition = new Vector2(x, y), LastScreenPosition = new Vector2(x, y), StartScreenPosition = new Vector2(x, y) };
+		LeanTouch.Fingers.Add(down);
+		return down;
+	}
+
 	public void Touch(float x, float y) {
-		finger = new LeanFinger { ScreenPosition = new Vector2(x, y), LastScreenPosition = new Vector2(x, y), StartScreenPosition = new Vector2(x, y) };
-		LeanTouch.Fingers.Add(finger);
+		finger = Down(x, y);
 		Frames(1);
 	}
 
@@ -139,9 +144,10 @@ public class Scene {
 	}
 
 	public void Tap(float x, float y) {
-		LeanTouch.Fingers.Add(new LeanFinger { ScreenPosition = new Vector2(x, y), LastScreenPosition = new Vector2(x, y), StartScreenPosition = new Vector2(x, y), Tap = true });
+		LeanFinger tap = Down(x, y);
+		tap.Tap = true;
 		Frames(1);
-		LeanTouch.Fingers.Clear();
+		LeanTouch.Fingers.Remove(tap);
 	}
 
 	// Circles on the slime, one a second.

@@ -75,9 +75,10 @@ public class Slimer : MonoBehaviour {
 		var triangles = new List<int>();
 		for (int y = 0; y < ymax; y++) {
 			for (int x = 0; x < xmax; x++) {
-				uv[vi(x, y)] = new Vector2(x / (float)(xmax - 1), y / (float)(ymax - 1));
-				restPos[vi(x, y)] = new Vector3((uv[vi(x, y)].x - 0.5f) * SIZE, (uv[vi(x, y)].y - 0.5f) * SIZE, 0);
-				vecData[vi(x, y)] = new VectorData(false);
+				int k = vi(x, y);
+				uv[k] = new Vector2(x / (float)(xmax - 1), y / (float)(ymax - 1));
+				restPos[k] = new Vector3((uv[k].x - 0.5f) * SIZE, (uv[k].y - 0.5f) * SIZE, 0);
+				vecData[k] = new VectorData(false);
 				if (x > 0 && y > 0) {
 					triangles.AddRange(new[] { vi(x - 1, y - 1), vi(x - 1, y), vi(x, y), vi(x - 1, y - 1), vi(x, y), vi(x, y - 1) });
 				}
