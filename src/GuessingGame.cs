@@ -268,6 +268,7 @@ public class GuessingGame : MonoBehaviour {
             // After scaling, finalPixels matches the 256x256 mask so one index works in both
             // arrays.
             finalPixels = finalTx.GetPixels();
+            Destroy(finalTx);
 
             Renderer rend = GetComponent<Renderer>();
             Texture2D guessTx = (Texture2D)rend.material.mainTexture;

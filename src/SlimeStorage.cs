@@ -345,12 +345,14 @@ public class SlimeStorage {
         BinaryFormatter bf = new BinaryFormatter();
 		
         FileStream stream = File.Create(fname);
-        stream.Write(slimeFileCode,0,slimeFileCode.Length);
-        stream.Write(currentVersion,0,currentVersion.Length);
+        try {
+            stream.Write(slimeFileCode,0,slimeFileCode.Length);
+            stream.Write(currentVersion,0,currentVersion.Length);
 		
-        bf.Serialize(stream, sd);
-
-        stream.Close();
+            bf.Serialize(stream, sd);
+        } finally {
+            stream.Close();
+        }
 		
         FileInfo info = new FileInfo(fname);
         Debug.Log("Cutout '" + fname + "' saved (size=" + (info.Length/1024) + " KB)");
@@ -369,7 +371,7 @@ public class SlimeStorage {
 			
 			data.Read(ver, 0, ver.Length);
 			
-		} catch (System.Exception e) { Debug.LogException(e); }	
+		} catch (System.Exception e) { Debug.LogException(e); throw; }	
 		return ver;
 	}
 		

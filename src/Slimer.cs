@@ -194,10 +194,12 @@ public class Slimer : MonoBehaviour {
 		}
 		children.Clear();
 		SlimeStorage.Load(slimeName, this);
-		defaultHSVs = Array.ConvertAll(GameUtils.TextureToReadable(rend.material.mainTexture).GetPixels(), c => {
+		Texture2D readable = GameUtils.TextureToReadable(rend.material.mainTexture);
+		defaultHSVs = Array.ConvertAll(readable.GetPixels(), c => {
 			Color.RGBToHSV(c, out float h, out float s, out float v);
 			return new Vector3(h, s, v);
 		});
+		Destroy(readable);
 		ResetGrid();
 	}
 

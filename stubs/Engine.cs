@@ -11,7 +11,7 @@ namespace UnityEngine {
 		public virtual string name { get; set; }
 		public static T Instantiate<T>(T original) where T : Object => (T)original.Clone(null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)original.Clone(parent);
-		public static void Destroy(GameObject obj) => obj.Remove();
+		public static void Destroy(Object obj) => (obj as GameObject)?.Remove();
 		internal Object Copy() => (Object)MemberwiseClone();
 		protected virtual Object Clone(Transform parent) {
 			var copy = Copy();

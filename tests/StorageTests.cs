@@ -49,7 +49,7 @@ public class StorageTests {
 		Assert.Equal(0.5f, SlimeStorage.GetSlimeData("__guess").physicsSpeed);
 
 		File.WriteAllBytes(SlimeStorage.GetPersistentFname("foreign"), new byte[64]);
-		Assert.Throws<SerializationException>(() => SlimeStorage.GetSlimeData("foreign"));
+		Assert.Throws<IOException>(() => SlimeStorage.GetSlimeData("foreign"));
 		byte[] newer = File.ReadAllBytes(SlimeStorage.GetPersistentFname("__guess"));
 		newer[9] = 8; // version 1.8.0
 		File.WriteAllBytes(SlimeStorage.GetPersistentFname("newer"), newer);
