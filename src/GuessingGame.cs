@@ -61,8 +61,8 @@ public class GuessingGame : MonoBehaviour {
         // Picks which button shows the correct colour; every other button gets the wrong one.
         int randomUI = UnityEngine.Random.Range(0, 2);
 
-        for (int i = 0; i < GuessColors.transform.childCount; i++) {
-            Button childBtn = GuessColors.transform.GetChild(i).GetComponent<Button>();
+        for (int i = 0; i < GuessColors.childCount; i++) {
+            Button childBtn = GuessColors.GetChild(i).GetComponent<Button>();
             if (childBtn == null) {
                 continue;
             }
@@ -136,8 +136,8 @@ public class GuessingGame : MonoBehaviour {
 
     public void OnGuessMade(Image imageCorrect, Image imageGuess) {
         Transform GuessColors = GameUtils.FindDeepChild(MainPanel, "GuessColors").transform;
-        for (int i = 0; i < GuessColors.transform.childCount; i++) {
-            Button childBtn = GuessColors.transform.GetChild(i).GetComponent<Button>();
+        for (int i = 0; i < GuessColors.childCount; i++) {
+            Button childBtn = GuessColors.GetChild(i).GetComponent<Button>();
             if (childBtn == null) {
                 continue;
             }
@@ -318,11 +318,11 @@ public class GuessingGame : MonoBehaviour {
                         OnGuessDiscovered(hue, guessHue);
                     }
                     finger = new LeanFinger();
-                    var tt = MAX_SPIRAL_FRAMES - 1 - frame;
-                    // tt counts down from 144 to 0, so the point spirals from half the screen
+                    var framesLeft = MAX_SPIRAL_FRAMES - 1 - frame;
+                    // framesLeft counts down from 144 to 0, so the point spirals from half the screen
                     // width into the centre over 8 turns.
-                    float distance = Mathf.Pow(tt / MAX_SPIRAL_FRAMES, 0.7f) * Screen.width * 0.5f;
-                    float angle = Mathf.Pow(tt / MAX_SPIRAL_FRAMES, 0.3f) * 8 * Mathf.PI * 2;
+                    float distance = Mathf.Pow(framesLeft / MAX_SPIRAL_FRAMES, 0.7f) * Screen.width * 0.5f;
+                    float angle = Mathf.Pow(framesLeft / MAX_SPIRAL_FRAMES, 0.3f) * 8 * Mathf.PI * 2;
                     finger.ScreenPosition = new Vector2(Screen.width / 2f + Mathf.Cos(angle) * distance, Screen.height / 2f + Mathf.Sin(angle) * distance);
                     frame++;
                 }
@@ -359,10 +359,10 @@ public class GuessingGame : MonoBehaviour {
                     // The first 5 seconds of stirring only move the slime; erasing starts after
                     // INIT_DURATION.
                     if (progress > INIT_DURATION) {
-                        int xbegin = Mathf.Min(txWidth, xpos + RADIUS + 1);
-                        int ybegin = Mathf.Min(txHeight, ypos + RADIUS + 1);
-                        for (int x = Mathf.Max(0, xpos - RADIUS); x < xbegin; x++) {
-                            for (int y = Mathf.Max(0, ypos - RADIUS); y < ybegin; y++) {
+                        int xend = Mathf.Min(txWidth, xpos + RADIUS + 1);
+                        int yend = Mathf.Min(txHeight, ypos + RADIUS + 1);
+                        for (int x = Mathf.Max(0, xpos - RADIUS); x < xend; x++) {
+                            for (int y = Mathf.Max(0, ypos - RADIUS); y < yend; y++) {
                                 int sqr = RADIUS*RADIUS - (x-xpos)*(x-xpos) - (y-ypos)*(y-ypos);
                                 if (sqr < 0) {
                                     continue;
@@ -384,7 +384,7 @@ public class GuessingGame : MonoBehaviour {
                                 // Stays 0 until fade progress passes 5/6, then rises to 1.
                                 // Example: progress 15 gives (10/10*6-5)=1, progress 13 gives 0;
                                 // pixels go white before the true colour appears.
-                                float brightness = UnityEngine.Mathf.Max(0, UnityEngine.Mathf.Clamp((progress - INIT_DURATION) / FADE_DURATION, 0, 1) * 6 - 5);
+                                float brightness = Mathf.Max(0, Mathf.Clamp((progress - INIT_DURATION) / FADE_DURATION, 0, 1) * 6 - 5);
 
                                 // animate accumulation
                                 pixels[index].r = pixels[index].r * (1 - factor) + (1 - (1 - finalPixels[index].r) * brightness) * factor;
