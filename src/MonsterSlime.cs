@@ -131,9 +131,9 @@ public class MonsterSlime: MonoBehaviour {
 
         // Eyes sit a tenth of the grid width either side of centre at a third of the height; the
         // mouth sits centred at a quarter.
-        int vecIndex1 = slimer.vi(slimer.xmid + slimer.xmax / 10, (slimer.ymax) / 3);
-        int vecIndex2 = slimer.vi(slimer.xmid - slimer.xmax / 10, (slimer.ymax) / 3);
-        int vecIndex3 = slimer.vi(slimer.xmid, (slimer.ymax) / 4);
+        int vecIndex1 = slimer.vi(slimer.xmid + slimer.xmax / 10, slimer.ymax / 3);
+        int vecIndex2 = slimer.vi(slimer.xmid - slimer.xmax / 10, slimer.ymax / 3);
+        int vecIndex3 = slimer.vi(slimer.xmid, slimer.ymax / 4);
         Eye1 = Clone(MonsterEye);
         Eye2 = Clone(MonsterEye);
         Mouth = Clone(MonsterMouth);
@@ -152,7 +152,7 @@ public class MonsterSlime: MonoBehaviour {
     }
 
     GameObject Clone(GameObject obj) {
-        GameObject copy = UnityEngine.Object.Instantiate(obj, slimer.SlimeChildren.transform) as GameObject;
+        GameObject copy = UnityEngine.Object.Instantiate(obj, slimer.SlimeChildren.transform);
         copy.SetActive(true);
         return copy;
     }

@@ -15,7 +15,7 @@ public class ProductTester {
         InitTest(ProdTestType.ExampleTest, 1.0f, 0.0f, 0.0f);
 
         // Every enum value must get an InitTest call above, or construction throws.
-        foreach (ProdTestType type in (ProdTestType[])Enum.GetValues(typeof(ProdTestType))) {
+        foreach (ProdTestType type in Enum.GetValues(typeof(ProdTestType))) {
             if (!this.test.ContainsKey(type)) {
                 throw new ArgumentException("Missing Initialization for test: " + type);
             }

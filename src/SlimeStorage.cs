@@ -504,7 +504,7 @@ public struct SlimeUIElement {
 		} else if (cost > credits) {
 			LockedPanel.SetActive (true);
 			AvailablePanel.SetActive (false);
-			CreditSlider.value = (float)credits / (float)cost;
+			CreditSlider.value = (float)credits / cost;
 		} else {
 			LockedPanel.SetActive (false);
 			AvailablePanel.SetActive (true);
