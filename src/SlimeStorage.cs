@@ -93,11 +93,11 @@ public class MaterialData {
 		Texture tx = null;
 
 		if (Slimer.renderQuality != RenderQuality.High) {
-			tx = Resources.Load<Texture>("Textures-Low/" + txname);
+			tx = Resources.Load<Texture>(SlimeStorage.TEXTURE_LOW_PATH + txname);
 		}
 
 		if (tx == null) {
-			tx = Resources.Load<Texture>("Textures/" + txname);
+			tx = Resources.Load<Texture>(SlimeStorage.TEXTURE_PATH + txname);
 		}
 
 		return tx;
@@ -173,7 +173,7 @@ public class AudioSourceData {
 	}
 	
 	public void Apply(AudioSource audioSrc) {
-		audioSrc.clip = Resources.Load<AudioClip>("Audio/"+clipName);
+		audioSrc.clip = Resources.Load<AudioClip>(SlimeStorage.AUDIO_PATH+clipName);
 		audioSrc.pitch = pitch;
 	}
 }
@@ -296,8 +296,8 @@ public class SlimeStorage {
 
     public static string GetSortableFilename(string prefix,string suffix="") {
         // Seconds remaining until 2100, so newer names sort first.
-        var years21centry = new System.DateTime(2100, 1,1, 0, 0, 0, System.DateTimeKind.Utc);
-        var time = years21centry - System.DateTime.UtcNow;
+        var year2100 = new System.DateTime(2100, 1,1, 0, 0, 0, System.DateTimeKind.Utc);
+        var time = year2100 - System.DateTime.UtcNow;
         var t= (long)time.TotalSeconds;
         var fname = prefix+t;
         if (suffix!=string.Empty) fname+=suffix;
@@ -361,11 +361,11 @@ public class SlimeStorage {
 	static byte[] GetDataVersion(Stream data, byte[] code) {
 		byte[] ver = new byte[currentVersion.Length]; 
 		try {
-			byte[] gen = new byte[code.Length];
-			data.Read(gen, 0, gen.Length);
+			byte[] header = new byte[code.Length];
+			data.Read(header, 0, header.Length);
 			
 			bool eq = true;
-			for(int i=0 ; i<code.Length ; i++) { if (gen[i] != code[i]) { eq = false; break; } }
+			for(int i=0 ; i<code.Length ; i++) { if (header[i] != code[i]) { eq = false; break; } }
 			
 			if (!eq) throw new IOException("Illegal CutoutStorage file header");
 			
@@ -385,8 +385,8 @@ public class SlimeStorage {
         BinaryFormatter bf = new BinaryFormatter();
         SlimeData sd = null;
         
-        var tx = GameUtils.ReadFromFile(fname);
-        Stream stream = new MemoryStream(tx.bytes);
+        var www = GameUtils.ReadFromFile(fname);
+        Stream stream = new MemoryStream(www.bytes);
 		
         if (stream == null) {
             return null;
